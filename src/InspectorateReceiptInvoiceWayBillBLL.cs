@@ -12,7 +12,6 @@ using IS.DaldeNia.Platform.BLL.Infrastructure;
 using IS.DaldeNia.Platform.Common;
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Core.Data.Enum;
-using IS.DaldeNia.Core.Integration;
 using System.Linq;
 using IS.DaldeNia.DAL.SpecialDocument;
 using IS.DaldeNia.BLL.SpecialDocument.Interface;

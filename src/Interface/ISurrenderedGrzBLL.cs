@@ -1,7 +1,6 @@
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Platform.BLL;
 using IS.DaldeNia.Platform.BLL.Interface;
-using IS.DaldeNia.Platform.BLL.Interface.Infrastructure;
 using IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery;
 
 namespace IS.DaldeNia.BLL.SpecialDocument.Interface

@@ -1,7 +1,6 @@
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Platform.BLL.GetItemStrategy;
 using IS.DaldeNia.Platform.DAL.Common;
-using IS.DaldeNia.Platform.DAL.Criterion;
 
 namespace IS.DaldeNia.BLL.SpecialDocument.CreateStrategy.SpecialProductionRequestBlockStrategy
 {
