@@ -52,6 +52,32 @@ namespace IS.DaldeNia.BLL.SpecialDocument.Tests
         }
 
         /// <summary>
+        /// Блок склада региона (ЦА) с бланками start..end в состоянии 1 "на складе"
+        /// </summary>
+        public SpecialDocumentBlock Stock(string serie, int start, int end)
+        {
+            var block = new SpecialDocumentBlock { Serie = serie, StartNumber = start, EndNumber = end, InternalSubtype = Subtype, Inspectorate_Id = HeadInspector.Inspectorate_Id };
+            for (int number = start; number <= end; number++)
+            {
+                var form = new Platform.Core.Data.SpecialDocument { Number = number };
+                form.SpecialDocumentState.Add(new SpecialDocumentState { SpecialDocumentStateType_Id = 1, Inspector = HeadInspector, ChangeDate = DateTime.Now.AddDays(-10) });
+                block.SpecialDocument.Add(form);
+            }
+
+            return Save(block);
+        }
+
+        /// <summary>
+        /// Новое (более позднее) состояние бланков с данными номерами
+        /// </summary>
+        public void SetState(SpecialDocumentBlock block, long stateType, Inspector inspector, params int[] numbers)
+        {
+            foreach (var form in block.SpecialDocument.Where(x => numbers.Contains(x.Number)))
+                form.SpecialDocumentState.Add(new SpecialDocumentState { SpecialDocumentStateType_Id = stateType, Inspector = inspector, ChangeDate = DateTime.Now.AddDays(-10 + stateType) });
+            Uow.SaveChanges();
+        }
+
+        /// <summary>
         /// Права на добавление, редактирование и удаление записей перечисленных таблиц
         /// </summary>
         public static List<UserRights> Rights(params string[] tables) =>
