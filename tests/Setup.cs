@@ -27,6 +27,8 @@ namespace IS.DaldeNia.BLL.SpecialDocument.Tests
         public readonly Inspector HeadInspector = new Inspector { Inspectorate = new Inspectorate { Code = 0 } };
         public readonly Subtype Subtype = new Subtype { Name = "ГРЗ", SpecialDocumentType_Id = 7 };
 
+        private int changes;
+
         public Setup(bool centralStore = true)
         {
             Uow = NewUow();
@@ -73,7 +75,7 @@ namespace IS.DaldeNia.BLL.SpecialDocument.Tests
         public void SetState(SpecialDocumentBlock block, long stateType, Inspector inspector, params int[] numbers)
         {
             foreach (var form in block.SpecialDocument.Where(x => numbers.Contains(x.Number)))
-                form.SpecialDocumentState.Add(new SpecialDocumentState { SpecialDocumentStateType_Id = stateType, Inspector = inspector, ChangeDate = DateTime.Now.AddDays(-10 + stateType) });
+                form.SpecialDocumentState.Add(new SpecialDocumentState { SpecialDocumentStateType_Id = stateType, Inspector = inspector, ChangeDate = DateTime.Now.AddMilliseconds(++changes) });
             Uow.SaveChanges();
         }
 

@@ -177,7 +177,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         internal List<Document> GetByCurrentState(Expression<Func<Document, bool>> filter, List<long?> stateTypes)
         {
             return Query.Where(filter).ToList()
-                .Where(x => stateTypes.Contains(x.CurrentState?.SpecialDocumentStateType_Id)).ToList();
+                .Where(x => stateTypes.Contains(x.CurrentState?.SpecialDocumentStateType_Id)).OrderBy(x => x.Number).ToList();
         }
 
         public List<Document> GetBusy(long block_Id, long inspectorate_Id, bool withSpoiled, bool withWrittenOff, int? start, int? end)
