@@ -137,9 +137,9 @@ namespace IS.DaldeNia.BLL.SpecialDocument.Tests
             InspectorateReceiptInvoiceWaybill later = Waybill(s.Inspector, "16", 0, s.Stock("ББ", 1, 5), 1, 5);
             Assert.True(bll.IsLastInspectorateReceiptInvoiceWayBill(waybill.Id, block_Id));
             Assert.False(bll.IsLastInspectorateReceiptInvoiceWayBill(waybill.Id, null));
-            Waybill(s.Inspector, "17", 0, stock, 6, 7);
+            InspectorateReceiptInvoiceWaybill last = Waybill(s.Inspector, "17", 0, stock, 6, 7);
             Assert.False(bll.IsLastInspectorateReceiptInvoiceWayBill(waybill.Id, block_Id));
-            Assert.True(bll.IsLastInspectorateReceiptInvoiceWayBill(later.Id + 1, null));
+            Assert.True(bll.IsLastInspectorateReceiptInvoiceWayBill(last.Id, null));
         }
 
         [Fact]

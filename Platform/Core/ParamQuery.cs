@@ -16,7 +16,7 @@ namespace IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery
 
         public FilterValue GetValue(string field)
         {
-            return Search.TryGetValue(field, out string value) ? new FilterValue { Field = field, Value = value } : null;
+            return Search.TryGetValue(field, out string value) ? new FilterValue { Value = value } : null;
         }
 
         public void ReplaceSearchByField(string oldField, string newField)
@@ -57,7 +57,6 @@ namespace IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery.Filter
 {
     public class FilterValue
     {
-        public string Field { get; set; }
         public string Value { get; set; }
     }
 }
