@@ -74,6 +74,7 @@ namespace IS.DaldeNia.BLL.SpecialDocument.Tests
             Assert.True(saved.IsSaved, saved.Message);
             long id = ((InspectorateSpecialDocumentBlock)saved.Item).Id;
             Assert.Equal(waybill.Id, s.NewUow().InspectorateSpecialDocumentBlockSet.Find(id).InspectorateReceiptInvoiceWaybill_Id);
+            Assert.Single(s.NewUow().InspectorateSpecialDocumentBlockSet.Where(x => x.InspectorateReceiptInvoiceWaybill_Id == foreign.Id));
             Assert.True(new InspectorateSpecialDocumentBlockBLL(rights, s.NewUow()).DeleteItem(id, new BaseParamValidate(), Setup.Query).IsSaved);
             Assert.Null(s.NewUow().InspectorateSpecialDocumentBlockSet.Find(id));
         }

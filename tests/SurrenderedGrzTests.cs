@@ -47,6 +47,8 @@ namespace IS.DaldeNia.BLL.SpecialDocument.Tests
 
             Assert.Equal("Знак А 1 уже есть в реестре сданных ГРЗ!", Register(bll, "А", 1, s.Subtype.Id).Message);
             Assert.Equal("Не заполнено поле Тип", Register(bll, "Б", 2, null).Message);
+            Assert.True(Register(bll, "В", 3, s.Subtype.Id).IsSaved);
+            Assert.Equal("А,В", string.Join(",", s.NewUow().SurrenderedGrzSet.Select(x => x.Serie).OrderBy(x => x)));
         }
 
         [Fact]

@@ -195,6 +195,11 @@ namespace IS.DaldeNia.Platform.BLL
             {
                 resultSave.SetError(ex.GetFullMessage());
             }
+            finally
+            {
+                if (!resultSave.IsSaved && !IsChangeWithoutSave)
+                    uow.RejectChanges();
+            }
 
             return resultSave;
         }
@@ -204,13 +209,16 @@ namespace IS.DaldeNia.Platform.BLL
             var resultSave = new ResultSave();
             try
             {
-                return DeleteSaveContext(GetNewItemWithMapping(new T { Id = id }, ExecuteType.Delete, queryParamDeserialize), baseParamValidate, resultSave);
+                resultSave = DeleteSaveContext(GetNewItemWithMapping(new T { Id = id }, ExecuteType.Delete, queryParamDeserialize), baseParamValidate, resultSave);
             }
             catch (Exception ex)
             {
                 resultSave.SetError(ex.GetFullMessage());
-                return resultSave;
             }
+
+            if (!resultSave.IsSaved && !IsDeleteWithoutSave)
+                uow.RejectChanges();
+            return resultSave;
         }
 
         protected virtual ResultSave DeleteSaveContext(PrepareItemResult<T> prepareItemResult, BaseParamValidate baseParamValidate, ResultSave resultSave)

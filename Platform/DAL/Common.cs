@@ -46,6 +46,30 @@ namespace IS.DaldeNia.Platform.DAL.Common
         }
 
         /// <summary>
+        /// Отменяет все накопленные и не сохраненные изменения: новые объекты убираются из контекста
+        /// и загруженных коллекций, измененные и удаленные возвращаются к сохраненным значениям
+        /// </summary>
+        public void RejectChanges()
+        {
+            ChangeTracker.DetectChanges();
+            var entries = ChangeTracker.Entries().Where(x => x.State != EntityState.Unchanged).ToList();
+            var added = entries.Where(x => x.State == EntityState.Added).Select(x => x.Entity).ToList();
+            foreach (var entry in entries)
+            {
+                bool isAdded = added.Contains(entry.Entity);
+                if (!isAdded)
+                    entry.CurrentValues.SetValues(entry.OriginalValues);
+                entry.State = EntityState.Detached;
+                if (!isAdded)
+                    entry.State = EntityState.Unchanged;
+            }
+
+            foreach (var collection in ChangeTracker.Entries().ToList().SelectMany(x => x.Collections))
+                foreach (object item in added)
+                    (collection.CurrentValue as IList)?.Remove(item);
+        }
+
+        /// <summary>
         /// Приводит ссылки объекта в соответствие со значениями его внешних ключей (_Id)
         /// </summary>
         public void FollowReferences(object item)
