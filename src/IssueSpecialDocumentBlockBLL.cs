@@ -241,10 +241,9 @@ namespace IS.DaldeNia.BLL.SpecialDocument
                         // on the block are not claimed twice.
                         result = AddSpecialDocument(item, item.StartNumber.Value, oldBlockState.StartNumber.Value - 1);
                     }
-                // The end edge is checked separately, so a change to both edges runs both
-                // branches; result keeps only the outcome of the end edge, and an error from the
-                // start edge is overwritten.
-                if (oldBlockState.EndNumber != item.EndNumber)
+                // The end edge is checked separately, and only when the start edge succeeded, so
+                // an error from the start edge is the result.
+                if (result.IsValidate && oldBlockState.EndNumber != item.EndNumber)
                     if (oldBlockState.EndNumber > item.EndNumber)
                     {
                         List<IS.DaldeNia.Platform.Core.Data.SpecialDocument> listSpecialDocument =

@@ -220,7 +220,7 @@ namespace IS.DaldeNia.BLL.SpecialDocument.Tests
             Assert.Equal("1,2,3,4,5,6,7,8,9,13,14,15,16,17,18,19,20", InState(1));
 
             s.SetState(stock, 3, s.Inspector, 10);
-            Assert.Equal("Запрещено удалять бланки.Бланк №10 выдан или списан", move(11, 12).Message);
+            Assert.Equal("Запрещено удалять бланки.Бланк №10 выдан или списан", move(11, 14).Message);
             Assert.Equal("11,12", InState(2));
         }
 
