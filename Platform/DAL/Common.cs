@@ -41,6 +41,11 @@ namespace IS.DaldeNia.Platform.DAL.Common
         public void DeleteItem(object item)
         {
             Remove(item);
+            RemoveFromLoadedCollections(item);
+        }
+
+        private void RemoveFromLoadedCollections(object item)
+        {
             foreach (var collection in ChangeTracker.Entries().ToList().SelectMany(x => x.Collections))
                 (collection.CurrentValue as IList)?.Remove(item);
         }
@@ -64,9 +69,8 @@ namespace IS.DaldeNia.Platform.DAL.Common
                     entry.State = EntityState.Unchanged;
             }
 
-            foreach (var collection in ChangeTracker.Entries().ToList().SelectMany(x => x.Collections))
-                foreach (object item in added)
-                    (collection.CurrentValue as IList)?.Remove(item);
+            foreach (object item in added)
+                RemoveFromLoadedCollections(item);
         }
 
         /// <summary>
