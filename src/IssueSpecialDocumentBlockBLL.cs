@@ -197,10 +197,11 @@ namespace IS.DaldeNia.BLL.SpecialDocument
             InspectorateSpecialDocumentBlock oldBlockState = paramValidate.OldBlockState;
             if (oldBlockState != null)
             {
-                // The new range lies entirely above or entirely below the old one with no shared
-                // numbers, e.g. old 1..10 and new 20..30. Every form of the old range is released,
-                // and then the whole new range is claimed.
-                if ((oldBlockState.StartNumber < item.StartNumber &&
+                // The block's series changed, or the new range lies entirely above or entirely
+                // below the old one with no shared numbers, e.g. old 1..10 and new 20..30. Every
+                // form of the old range is released, and then the whole new range is claimed.
+                if (oldBlockState.SpecialDocumentBlock.Id != item.SpecialDocumentBlock.Id ||
+                    (oldBlockState.StartNumber < item.StartNumber &&
                      oldBlockState.EndNumber < item.EndNumber &&
                      oldBlockState.EndNumber < item.StartNumber) ||
                     (oldBlockState.StartNumber > item.StartNumber &&
@@ -318,10 +319,10 @@ namespace IS.DaldeNia.BLL.SpecialDocument
                     {
                         // The overlap test looks at whether either end of the new range falls
                         // inside another block on the same waybill with the same subtype and serie
-                        // (serie compared ignoring case). A new range that fully encloses another
-                        // block passes this test.
+                        // (serie compared ignoring case), or the new range fully encloses it.
                         if ((item.StartNumber >= sp.StartNumber && item.StartNumber <= sp.EndNumber) ||
-                            (item.EndNumber <= sp.EndNumber && item.EndNumber >= sp.StartNumber))
+                            (item.EndNumber <= sp.EndNumber && item.EndNumber >= sp.StartNumber) ||
+                            (item.StartNumber < sp.StartNumber && item.EndNumber > sp.EndNumber))
                         {
                             result.AddError(
                                 String.Format(

@@ -222,6 +222,16 @@ namespace IS.DaldeNia.BLL.SpecialDocument.Tests
             s.SetState(stock, 3, s.Inspector, 10);
             Assert.Equal("Запрещено удалять бланки.Бланк №10 выдан или списан", move(11, 14).Message);
             Assert.Equal("11,12", InState(2));
+
+            SpecialDocumentBlock other = s.Stock("ББ", 1, 20);
+            var serie = new IssueSpecialDocumentBlockParamValidate { ExecuteType = ExecuteType.Edit, ReceiptInvoiceWaybill = waybill,
+                OldBlockState = new InspectorateSpecialDocumentBlock { SpecialDocumentBlock = stock, StartNumber = 11, EndNumber = 12 } };
+            block.SpecialDocumentBlock = other;
+            block.EndNumber = 12;
+            Assert.True(bll.IsPossibleEdit(block, serie).IsValidate);
+            s.Uow.SaveChanges();
+            Assert.Equal("", InState(2));
+            Assert.Equal(new[] { 11, 12 }, other.SpecialDocument.Where(x => x.CurrentState.SpecialDocumentStateType_Id == 2).Select(x => x.Number).OrderBy(x => x));
         }
 
         [Fact]
